@@ -16,12 +16,14 @@ namespace Valnotec.Libs.ConnectionUtils
         private bool isOauth2 = false;
 
         /// <summary>
-        /// Asks the public resolver for a CNAME with caching off; returns null unless exactly one
+        /// Asks the resolver (the public one unless VALNOTEC_DNS_SERVER is set) for a CNAME with caching off; returns null unless exactly one
         /// answer comes back, and drops the trailing root dot.
         /// </summary>
         public virtual string GetDNSAlias(string name)
         {
-            var ipEndpoint = new IPEndPoint(IPAddress.Parse("8.8.8.8"), 53);
+            // VALNOTEC_DNS_SERVER ("address[:port]") points the lookup at another resolver.
+            var dnsServer = (Environment.GetEnvironmentVariable("VALNOTEC_DNS_SERVER") ?? "8.8.8.8:53").Split(':');
+            var ipEndpoint = new IPEndPoint(IPAddress.Parse(dnsServer[0]), dnsServer.Length > 1 ? int.Parse(dnsServer[1]) : 53);
             var lookup = new LookupClient(new IPEndPoint[] { ipEndpoint })
             {
                 UseCache = false
