@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Net;
 using Android.Webkit;
-using Android.Widget;
 
 using Valnotec.Executables.Clients.MobileUserApp.Views.MainPage;
 

@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Net;
 using Android.OS;
 using Android.Webkit;
-using Android.Widget;
 using Android.App;
 
 using Xamarin.Forms;

@@ -1,8 +1,6 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Android.Widget;
-using AiForms.Effects.Droid;
 
 namespace Valnotec.Executables.Clients.MobileUserApp.Droid
 {
