@@ -17,10 +17,16 @@ namespace Valnotec.Tests
 
         public string Url { get; }
 
+        public string OtherHostUrl { get; }
+
         public LocalServer(Func<HttpListenerRequest, HttpListenerResponse, string> answer)
         {
-            Url = "http://127.0.0.1:" + FreePort();
+            var port = FreePort();
+            Url = "http://127.0.0.1:" + port;
             listener.Prefixes.Add(Url + "/");
+            // A second loopback address, for a host other than the one the app was given.
+            OtherHostUrl = "http://127.0.0.2:" + port;
+            listener.Prefixes.Add(OtherHostUrl + "/");
             listener.Start();
             Task.Run(async () =>
             {
