@@ -24,7 +24,7 @@ namespace Valnotec.Tests
         }
 
         /// <summary>Points the settings store at a new empty folder, as on a phone where nothing was saved.</summary>
-        public static void FreshSettings()
+        internal static void FreshSettings()
         {
             var folder = Path.Combine(Path.GetTempPath(), "valnotec-tests", Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);

@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading.Tasks;
 using StandIn;
 using Valnotec.Executables.Clients.MobileUserApp;
 using Valnotec.Executables.Clients.MobileUserApp.Droid;
@@ -137,7 +142,7 @@ namespace Valnotec.Tests
         }
 
         [Fact]
-        public void SignInIsRefusedToOtherHostsAndOnly404PassesSilently()
+        public void OtherHostsGetNoSignInA404PassesAndABadCertificateEndsTheVisit()
         {
             var phone = Connect("user@example.test", "secret", portal.Url);
             phone.Do("tap Connect");
@@ -145,10 +150,15 @@ namespace Valnotec.Tests
             Assert.Equal(2, challenges);
             Assert.DoesNotContain("signed in", screen);
             Assert.DoesNotContain("alert:", screen);
-
             Assert.DoesNotContain("alert:", phone.Do("link " + portal.Url + "/missing"));
-            failing = true;
-            Assert.Contains("alert: Connect failed: ", phone.Do("link " + portal.Url + Agent));
+
+            using var tls = new TcpListener(IPAddress.Loopback, 0);
+            tls.Start();
+            var certificate = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            Task.Run(async () => await new SslStream((await tls.AcceptTcpClientAsync()).GetStream()).AuthenticateAsServerAsync(certificate));
+            screen = phone.Do("link https://127.0.0.1:" + ((IPEndPoint)tls.LocalEndpoint).Port + "/");
+            Assert.Contains("alert: Connect failed: The server's certificate is not valid. [OK]", screen);
         }
 
         [Fact]
