@@ -34,7 +34,9 @@ namespace Valnotec.Executables.Clients.MobileUserApp.Droid
         {
             base.OnElementChanged(e);
 
+#if DEBUG
             Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
 
             // The client is built once per renderer, from the first element seen, and reused on
             // later element changes.
