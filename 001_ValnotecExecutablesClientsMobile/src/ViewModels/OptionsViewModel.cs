@@ -13,7 +13,7 @@ namespace Valnotec.Executables.Clients.MobileUserApp.ViewModels
   /// <summary>
   /// ViewModel for the options page
   /// </summary>
-  public class OptionsViewModel
+  public class OptionsViewModel : INotifyPropertyChanged
   {
     public const string deafultHostName = "ICClient";
 
