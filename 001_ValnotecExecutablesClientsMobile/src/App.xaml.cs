@@ -197,7 +197,7 @@ namespace Valnotec.Executables.Clients.MobileUserApp
         protected override void OnResume()
         {
             Console.WriteLine("OnResume");
-            if (optionsViewModel.IsValidConnectionOptions && optionsViewModel.IsNetworkConnected && MainPage.GetType() == typeof(NavigationPage))
+            if (optionsViewModel.IsValidConnectionOptions && optionsViewModel.IsNetworkConnected && (MainPage as NavigationPage)?.CurrentPage == mainPage)
             {
                 // Reload only after a sleep longer than 60 seconds, e.g. sleep at 10:00:00 and
                 // resume at 10:01:30 gives 90 s and reloads. MinValue means the app has never
