@@ -55,10 +55,11 @@ namespace Valnotec.Libs.ConnectionUtils
         /// </summary>
         public virtual string WebRequest(string url)
         {
-            var httpClient = new HttpClient();
-
-            return httpClient.GetAsync(url).Result.Content.ReadAsStringAsync().Result;
-            
+            using (var httpClient = new HttpClient())
+            using (var response = httpClient.GetAsync(url).Result)
+            {
+                return response.Content.ReadAsStringAsync().Result;
+            }
         }
 
         public string GetHostNameFromLyncSignIn(string lyncSignIn)
