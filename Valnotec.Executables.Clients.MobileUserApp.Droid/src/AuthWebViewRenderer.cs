@@ -47,7 +47,7 @@ namespace Valnotec.Executables.Clients.MobileUserApp.Droid
                 // Loading starts by assigning the element's Url as its Source.
                 element.Source = element.Url;
                 authWebClient = new AuthWebViewClient(element.Username, element.Password, element);
-                authWebClient.BackColor = (element.BackgroundColor).ToAndroid();
+                authWebClient.BackColor = element.BackgroundColor.ToAndroid();
             }
             Control.SetWebViewClient(authWebClient);
         }

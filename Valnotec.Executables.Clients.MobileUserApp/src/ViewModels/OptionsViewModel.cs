@@ -171,7 +171,7 @@ namespace Valnotec.Executables.Clients.MobileUserApp.ViewModels
       get
       {
         var t = typeof(OptionsViewModel);
-        var asmb = new AssemblyName(IntrospectionExtensions.GetTypeInfo(t).Assembly.FullName);
+        var asmb = new AssemblyName(t.GetTypeInfo().Assembly.FullName);
         return asmb.Version.ToString();
       }
     }
