@@ -120,7 +120,6 @@ namespace Valnotec.Libs.ConnectionUtils
             string lyncHostName;
 
             string url = "";
-            string domain;
             string webRequesturl;
 
             if ((String.IsNullOrEmpty(Server)) && (!String.IsNullOrEmpty(SfbAccount)))
